@@ -1,0 +1,8 @@
+using Godot;
+
+[Tool]
+[GlobalClass]
+public partial class Tile : Resource
+{
+
+}
