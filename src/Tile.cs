@@ -1,6 +1,6 @@
 using Godot;
 
-public partial class Tile : GodotObject
+public partial class Tile
 {
     [Export] private bool _renderLeft = true, _renderRight = true, _renderTop = true, _renderBottom = true, _renderFront = true, _renderBack = true;
 
