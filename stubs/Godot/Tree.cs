@@ -15,6 +15,8 @@ public partial class Node : GodotObject
     StringName name = "";
     Node parent;
     readonly List<Node> children = new();
+    readonly Dictionary<string, Node> names = new();
+    static int nameCounter;
     internal SceneTree tree;
     bool ready, queued, processing = true, physicsProcessing = true;
     int authority = 1;
@@ -22,18 +24,29 @@ public partial class Node : GodotObject
     public StringName Name
     {
         get { Check(); return name; }
-        set { Check(); name = parent == null ? value : parent.UniqueName(value, this, true); }
+        set
+        {
+            Check();
+            if (parent == null) name = value;
+            else
+            {
+                parent.names.Remove(name);
+                parent.names[name = parent.UniqueName(value, this, true)] = this;
+            }
+        }
     }
 
+    // A name no sibling has: the wanted one, else with a number (readable) or as @Name@number.
     string UniqueName(string wanted, Node child, bool readable)
     {
         if (string.IsNullOrEmpty(wanted)) wanted = child.GetType().Name;
-        if (children.All(c => c == child || c.name != wanted)) return wanted;
+        bool Free(string candidate) => !names.TryGetValue(candidate, out var other) || other == child;
+        if (Free(wanted)) return wanted;
         string stem = wanted.TrimEnd("0123456789".ToCharArray());
         for (int i = 2; ; i++)
         {
-            string candidate = readable ? stem + i : "@" + stem + "@" + i;
-            if (children.All(c => c == child || c.name != candidate)) return candidate;
+            string candidate = readable ? stem + i : "@" + stem + "@" + ++nameCounter;
+            if (Free(candidate)) return candidate;
         }
     }
 
@@ -54,6 +67,7 @@ public partial class Node : GodotObject
         node.name = UniqueName(node.name, node, forceReadableName);
         node.parent = this;
         children.Add(node);
+        names[node.name] = node;
         if (tree != null)
         {
             node.Enter(tree);
@@ -93,6 +107,7 @@ public partial class Node : GodotObject
         if (node.parent != this) return;
         if (tree != null) node.Exit();
         children.Remove(node);
+        names.Remove(node.name);
         node.parent = null;
     }
 
@@ -146,7 +161,7 @@ public partial class Node : GodotObject
             {
                 "." => node,
                 ".." => node.parent,
-                _ => node.children.FirstOrDefault(c => c.name == part),
+                _ => node.names.GetValueOrDefault(part),
             };
             if (node == null) return null;
         }
