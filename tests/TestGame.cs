@@ -57,6 +57,7 @@ public sealed class TestGame : IDisposable
     public void Dispose()
     {
         foreach (var action in held) Input.ParseInputEvent(new InputEventAction { Action = action, Pressed = false });
+        Tree.Multiplayer.MultiplayerPeer.Close();
         Console.SetOut(console);
     }
 }

@@ -84,6 +84,7 @@ public partial class LocalNetwork : Node
 		GameManager parent = GetTree().Root.GetNode<GameManager>("GameManager");
 		parent.AddChild(instance);
 		parent.IninMainMenuSignals(instance);
+		parent.CallDeferred("ResetGame");
 		GetTree().Root.GetNode("Game").QueueFree();
 		Input.MouseMode = Input.MouseModeEnum.Visible;
 		Multiplayer.ConnectedToServer -= ConnectedToServer;

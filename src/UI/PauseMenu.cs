@@ -67,6 +67,7 @@ public partial class PauseMenu : Control
 			GameManager gameManager = GetTree().Root.GetNode<GameManager>("GameManager");
 			gameManager.AddChild(mainMenu);
 			gameManager.IninMainMenuSignals(mainMenu);
+			gameManager.ResetGame();
 			GetTree().Root.GetNode("Game").QueueFree();
 		}
 		else

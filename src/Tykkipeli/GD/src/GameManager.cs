@@ -77,6 +77,9 @@ public partial class GameManager : Node
 
 	public void ResetGame()
 	{
+		game = null;
+		localPlayer = null;
+		isMultiplayer = false;
 	}
 
 	public Vector3 GetRandomLocation()
