@@ -10,9 +10,9 @@ using System.Runtime.ExceptionServices;
 
 namespace Godot;
 
-public enum Error { Ok = 0, Failed = 1, CantCreate = 20, AlreadyInUse = 22 }
+public enum Error { Ok = 0, Failed = 1, AlreadyInUse = 22 }
 
-public partial class GodotObject : IDisposable
+public partial class GodotObject
 {
     readonly Dictionary<string, List<Callable>> signals = new();
     internal bool freed;
@@ -25,7 +25,6 @@ public partial class GodotObject : IDisposable
     }
 
     public virtual void Free() => freed = true;
-    public void Dispose() { }
 
     // Members by name: C# name, or an engine name in snake_case (set_multiplayer_authority -> SetMultiplayerAuthority).
     static string Pascal(string name) => string.Concat(name.Split('_').Select(p => p.Length == 0 ? p : char.ToUpperInvariant(p[0]) + p[1..]));
@@ -162,7 +161,6 @@ public partial class Resource : RefCounted
 public sealed class StringName : IEquatable<StringName>
 {
     readonly string value;
-    public StringName() : this("") { }
     public StringName(string name) => value = name ?? "";
     public static implicit operator StringName(string from) => new(from);
     public static implicit operator string(StringName from) => from?.value;
@@ -182,7 +180,6 @@ public sealed class NodePath
     public static implicit operator NodePath(string from) => new(from);
     public static implicit operator string(NodePath from) => from?.path;
     public override string ToString() => path;
-    public bool IsEmpty => path.Length == 0;
 }
 
 public readonly struct Callable : IEquatable<Callable>
@@ -193,10 +190,6 @@ public readonly struct Callable : IEquatable<Callable>
 
     public Callable(GodotObject target, StringName method) { Target = target; Method = method; Delegate = null; }
     public Callable(Delegate handler) { Target = handler.Target as GodotObject; Method = handler.Method.Name; Delegate = handler; }
-
-    public static Callable From(Action action) => new(action);
-    public static Callable From<T0>(Action<T0> action) => new(action);
-    public static Callable From<T0, T1>(Action<T0, T1> action) => new(action);
 
     internal bool IsValid() => Target == null || GodotObject.IsInstanceValid(Target);
 
@@ -218,7 +211,7 @@ public readonly struct Variant
     public object Obj { get; }
     Variant(object obj) => Obj = obj;
 
-    public static Variant From<[MustBeVariant] T>(T from) => from is Variant v ? v : new Variant(from);
+    internal static Variant From(object from) => from is Variant v ? v : new Variant(from);
 
     internal object To(Type type)
     {
@@ -233,7 +226,6 @@ public readonly struct Variant
         return Convert.ChangeType(Obj, type, CultureInfo.InvariantCulture);
     }
 
-    public T As<[MustBeVariant] T>() => (T)To(typeof(T));
     public override string ToString() => Obj?.ToString() ?? "<null>";
 
     public static implicit operator Variant(bool from) => new(from);
@@ -243,27 +235,13 @@ public readonly struct Variant
     public static implicit operator Variant(double from) => new(from);
     public static implicit operator Variant(string from) => new(from);
     public static implicit operator Variant(StringName from) => new(from);
-    public static implicit operator Variant(NodePath from) => new(from);
     public static implicit operator Variant(GodotObject from) => new(from);
-    public static implicit operator Variant(Vector2 from) => new(from);
     public static implicit operator Variant(Vector3 from) => new(from);
-    public static implicit operator Variant(Color from) => new(from);
-    public static explicit operator bool(Variant from) => from.As<bool>();
-    public static explicit operator int(Variant from) => from.As<int>();
-    public static explicit operator float(Variant from) => from.As<float>();
-    public static explicit operator double(Variant from) => from.As<double>();
-    public static explicit operator string(Variant from) => from.As<string>();
-    public static explicit operator Vector3(Variant from) => from.As<Vector3>();
-    public static explicit operator GodotObject(Variant from) => from.As<GodotObject>();
+    public static explicit operator string(Variant from) => (string)from.To(typeof(string));
+    public static explicit operator GodotObject(Variant from) => (GodotObject)from.To(typeof(GodotObject));
 }
 
-[AttributeUsage(AttributeTargets.GenericParameter)] public sealed class MustBeVariantAttribute : Attribute { }
-[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
-public sealed class ExportAttribute : Attribute
-{
-    public ExportAttribute(PropertyHint hint = PropertyHint.None, string hintString = "") { }
-}
-public enum PropertyHint { None }
+[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)] public sealed class ExportAttribute : Attribute { }
 [AttributeUsage(AttributeTargets.Delegate)] public sealed class SignalAttribute : Attribute { }
 [AttributeUsage(AttributeTargets.Class)] public sealed class ToolAttribute : Attribute { }
 [AttributeUsage(AttributeTargets.Class)] public sealed class GlobalClassAttribute : Attribute { }
@@ -274,7 +252,6 @@ public sealed class RpcAttribute : Attribute
     public MultiplayerApi.RpcMode Mode { get; }
     public bool CallLocal { get; init; }
     public MultiplayerPeer.TransferModeEnum TransferMode { get; init; } = MultiplayerPeer.TransferModeEnum.Reliable;
-    public int TransferChannel { get; init; }
     public RpcAttribute(MultiplayerApi.RpcMode mode = MultiplayerApi.RpcMode.Authority) => Mode = mode;
 }
 
@@ -318,5 +295,4 @@ public static class Engine
     }
 
     public static double GetFramesPerSecond() => frameTimes.Count;
-    public static ulong GetProcessFrames() => Frames;
 }

@@ -36,11 +36,9 @@ public partial class CharacterBody3D : PhysicsBody3D
 {
     const float StepHeight = 0.5f, SnapLength = 0.5f;
     bool onFloor;
-    Vector3 floorNormal;
     public Vector3 Velocity { get; set; }
 
     public bool IsOnFloor() => onFloor;
-    public Vector3 GetFloorNormal() => floorNormal;
 
     public bool MoveAndSlide()
     {
@@ -49,12 +47,11 @@ public partial class CharacterBody3D : PhysicsBody3D
         float bottom = Physics.Bottom(this);
         bool wasOnFloor = onFloor;
         onFloor = false;
-        if (Physics.FloorAt(GetTree(), to, Math.Max(from.Y, to.Y) + bottom + StepHeight, out float y, out var normal)
+        if (Physics.FloorAt(GetTree(), to, Math.Max(from.Y, to.Y) + bottom + StepHeight, out float y, out _)
             && (to.Y + bottom <= y + 1e-3f || (wasOnFloor && Velocity.Y <= 0 && to.Y + bottom - y <= SnapLength)))
         {
             to.Y = y - bottom;
             onFloor = true;
-            floorNormal = normal;
             if (Velocity.Y < 0) Velocity = new Vector3(Velocity.X, 0, Velocity.Z);
         }
         GlobalPosition = to;
@@ -68,8 +65,6 @@ public partial class RigidBody3D : PhysicsBody3D
     public float Mass { get; set; } = 1;
     public float GravityScale { get; set; } = 1;
     public Vector3 LinearVelocity { get; set; }
-    public bool ContactMonitor { get; set; }
-    public int MaxContactsReported { get; set; }
     public delegate void BodyEnteredEventHandler(Node body);
     public event BodyEnteredEventHandler BodyEntered { add => On("body_entered", value, true); remove => On("body_entered", value, false); }
 
@@ -101,14 +96,12 @@ public partial class Area3D : CollisionObject3D
 public partial class RayCast3D : Node3D
 {
     public Vector3 TargetPosition { get; set; } = new Vector3(0, -1, 0);
-    public bool Enabled { get; set; } = true;
 
     bool Cast(out float y, out Vector3 normal)
     {
         var g = GlobalTransform;
         float lowest = (g * TargetPosition).Y;
-        bool hit = Physics.FloorAt(GetTree(), g.Origin, g.Origin.Y, out y, out normal) && y >= lowest;
-        return Enabled && hit;
+        return Physics.FloorAt(GetTree(), g.Origin, g.Origin.Y, out y, out normal) && y >= lowest;
     }
 
     public bool IsColliding() => Cast(out _, out _);

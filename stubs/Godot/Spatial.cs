@@ -73,10 +73,7 @@ public partial class Node3D : Node
     }
 }
 
-public partial class Camera3D : Node3D
-{
-    public bool Current { get; set; }
-}
+public partial class Camera3D : Node3D { }
 
 public partial class SpringArm3D : Node3D
 {
@@ -157,7 +154,6 @@ public partial class AnimationPlayer : AnimationMixer
 
     public void PlayBackwards(StringName name = null, double customBlend = -1) => Play(name, customBlend, -1, true);
     public bool IsPlaying() => playing;
-    public void Stop(bool keepState = false) { playing = false; CurrentAnimationPosition = 0; }
 
     internal override void EngineProcess(double delta)
     {
@@ -175,14 +171,10 @@ public partial class AnimationPlayer : AnimationMixer
     }
 }
 
-public partial class AudioStream : Resource { }
-
 public partial class AudioStreamPlayer3D : Node3D
 {
-    public AudioStream Stream { get; set; }
     public bool Playing { get; private set; }
     public float PitchScale { get; set; } = 1;
-    public StringName Bus { get; set; } = "Master";
     public void Play(float fromPosition = 0) { Check(); Playing = true; }
     public void Stop() { Check(); Playing = false; }
 }
@@ -219,9 +211,7 @@ public static class AudioServer
         buses.AddRange(busLayout.buses);
     }
 
-    public static int BusCount => buses.Count;
     public static int GetBusIndex(StringName busName) => buses.FindIndex(b => b.Name == busName);
-    public static string GetBusName(int busIdx) => buses[busIdx].Name;
     public static float GetBusVolumeDb(int busIdx) => buses[busIdx].VolumeDb;
     public static void SetBusVolumeDb(int busIdx, float volumeDb) => buses[busIdx] = (buses[busIdx].Name, volumeDb);
 }

@@ -18,7 +18,7 @@ public partial class Node : GodotObject
     readonly Dictionary<string, Node> names = new();
     static int nameCounter;
     internal SceneTree tree;
-    bool ready, queued, processing = true, physicsProcessing = true;
+    bool ready, queued, physicsProcessing = true;
     int authority = 1;
 
     public StringName Name
@@ -128,12 +128,9 @@ public partial class Node : GodotObject
     }
 
     public bool IsQueuedForDeletion() { Check(); return queued; }
-    public bool IsInsideTree() => tree != null;
     public SceneTree GetTree() { Check(); return tree; }
     public Node GetParent() { Check(); return parent; }
     public T GetParent<T>() where T : class => (T)(object)GetParent();
-    public int GetChildCount(bool includeInternal = false) => children.Count;
-    public Node GetChild(int idx, bool includeInternal = false) => children[idx];
 
     public Godot.Collections.Array<Node> GetChildren(bool includeInternal = false)
     {
@@ -190,9 +187,7 @@ public partial class Node : GodotObject
 
     public Window GetWindow() => GetViewport() as Window;
 
-    public void SetProcess(bool enable) => processing = enable;
     public void SetPhysicsProcess(bool enable) { Check(); physicsProcessing = enable; }
-    internal bool Processing => processing;
     internal bool PhysicsProcessing => physicsProcessing;
 
     public MultiplayerApi Multiplayer => GetTree()?.Multiplayer;
@@ -242,7 +237,6 @@ public partial class Window : Viewport
 public partial class CanvasLayer : Node
 {
     public bool Visible { get; set; } = true;
-    public int Layer { get; set; } = 1;
 }
 
 public partial class MainLoop : GodotObject { }
@@ -308,7 +302,7 @@ public partial class SceneTree : MainLoop
         }
         if (!Paused)
         {
-            foreach (var n in nodes) if (Alive(n) && n.Processing) n._Process(delta);
+            foreach (var n in nodes) if (Alive(n)) n._Process(delta);
             foreach (var n in nodes) if (Alive(n)) n.EngineProcess(delta);
             foreach (var n in Root.Subtree().ToList()) if (Alive(n) && n.PhysicsProcessing) n._PhysicsProcess(delta);
             Physics.Step(this, (float)delta);
@@ -341,47 +335,38 @@ public partial class Timer : Node
 {
     public double WaitTime { get; set; } = 1;
     public bool OneShot { get; set; }
-    public bool Autostart { get; set; }
-    public double TimeLeft { get; private set; }
+    double timeLeft;
     bool running;
 
     public event Action Timeout { add => On("timeout", value, true); remove => On("timeout", value, false); }
 
-    public override void _Ready()
-    {
-        if (Autostart) Start();
-    }
-
     public void Start(double timeSec = -1)
     {
         if (timeSec > 0) WaitTime = timeSec;
-        TimeLeft = WaitTime;
+        timeLeft = WaitTime;
         running = true;
     }
 
-    public void Stop() => running = false;
-    public bool IsStopped() => !running;
 
     internal override void EngineProcess(double delta)
     {
         if (!running) return;
-        TimeLeft -= delta;
-        if (TimeLeft > 1e-9) return;
+        timeLeft -= delta;
+        if (timeLeft > 1e-9) return;
         if (OneShot) running = false;
-        else TimeLeft += WaitTime;
+        else timeLeft += WaitTime;
         EmitSignal("timeout");
     }
 }
 
 public partial class PackedScene : Resource
 {
-    public enum GenEditState { Disabled, Instance, Main, MainInherited }
     // The scene table: a builder for each res:// scene path (stands in for the .tscn files).
     internal static readonly Dictionary<string, Func<Node>> Table = new();
     internal Func<Node> builder;
 
-    public Node Instantiate(GenEditState editState = GenEditState.Disabled) => builder();
-    public T Instantiate<T>(GenEditState editState = GenEditState.Disabled) where T : class => (T)(object)builder();
+    public Node Instantiate() => builder();
+    public T Instantiate<T>() where T : class => (T)(object)builder();
 }
 
 public static class ResourceLoader

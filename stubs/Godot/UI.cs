@@ -26,7 +26,6 @@ public partial class Control : CanvasItem
     public Vector2 Position { get; set; }
 
     public void GrabFocus() => GetViewport().focused = this;
-    public bool HasFocus() => GetViewport()?.focused == this;
     public void AcceptEvent() => GetViewport()?.SetInputAsHandled();
     public void AddThemeFontSizeOverride(StringName name, int fontSize) => overrides["theme_override_font_sizes/" + name] = fontSize;
     public void AddThemeStyleboxOverride(StringName name, StyleBox stylebox) => overrides["theme_override_styles/" + name] = stylebox;
@@ -42,7 +41,6 @@ public partial class Range : Control
     double value;
     public double MinValue { get; set; }
     public double MaxValue { get; set; } = 100;
-    public double Step { get; set; } = 0.01;
     public double Value
     {
         get => value;
@@ -54,8 +52,6 @@ public partial class Range : Control
             EmitSignal("value_changed", clamped);
         }
     }
-    public delegate void ValueChangedEventHandler(double value);
-    public event ValueChangedEventHandler ValueChanged { add => On("value_changed", value, true); remove => On("value_changed", value, false); }
 }
 
 public partial class ProgressBar : Range { }
@@ -65,7 +61,6 @@ public partial class HSlider : Slider { }
 public partial class BaseButton : Control
 {
     public bool ButtonPressed { get; set; }
-    public event Action Pressed { add => On("pressed", value, true); remove => On("pressed", value, false); }
 }
 
 public partial class Button : BaseButton { public string Text { get; set; } = ""; }
@@ -75,7 +70,6 @@ public partial class OptionButton : Button
 {
     readonly List<string> items = new();
     int selected = -1;
-    public int ItemCount => items.Count;
     public int Selected { get => selected; set => Select(value); }
     public void AddItem(string label, int id = -1)
     {
@@ -87,7 +81,6 @@ public partial class OptionButton : Button
         selected = Math.Clamp(idx, -1, items.Count - 1);
         Text = selected < 0 ? "" : items[selected];
     }
-    public string GetItemText(int idx) => items[idx];
 }
 
 public partial class Container : Control { }
@@ -122,15 +115,12 @@ public partial class InputEvent : Resource
 {
     public bool IsActionPressed(StringName action, bool allowEcho = false, bool exactMatch = false) =>
         this is InputEventAction a && a.Action == action && a.Pressed;
-    public bool IsActionReleased(StringName action, bool exactMatch = false) =>
-        this is InputEventAction a && a.Action == action && !a.Pressed;
 }
 
 public partial class InputEventAction : InputEvent
 {
     public StringName Action { get; set; } = "";
     public bool Pressed { get; set; }
-    public float Strength { get; set; } = 1;
 }
 
 public partial class InputEventMouseMotion : InputEvent
@@ -152,8 +142,8 @@ public static partial class Input
     public static bool IsActionPressed(StringName action, bool exactMatch = false) => State(action).Held;
     public static bool IsActionJustPressed(StringName action, bool exactMatch = false) => State(action) is { Held: true } s && s.PressedFrame == Engine.Frames;
     public static bool IsActionJustReleased(StringName action, bool exactMatch = false) => State(action) is { Held: false } s && s.ReleasedFrame == Engine.Frames;
-    public static float GetActionStrength(StringName action, bool exactMatch = false) => IsActionPressed(action) ? 1 : 0;
-    public static float GetAxis(StringName negativeAction, StringName positiveAction) => GetActionStrength(positiveAction) - GetActionStrength(negativeAction);
+    public static float GetAxis(StringName negativeAction, StringName positiveAction) =>
+        (IsActionPressed(positiveAction) ? 1 : 0) - (IsActionPressed(negativeAction) ? 1 : 0);
 
     // The action's state changes for the next frame, and the event goes to the nodes then.
     public static void ParseInputEvent(InputEvent @event)

@@ -84,8 +84,6 @@ public static class Scenes
     static T Ball<T>(T ball, Vector3 position) where T : RigidBody3D
     {
         ball.Position = position;
-        ball.ContactMonitor = true;
-        ball.MaxContactsReported = 4;
         ball.Add(new CollisionShape3D { Name = "CollisionShape3D", Shape = new SphereShape3D { Radius = 1 } });
         return ball;
     }
@@ -212,7 +210,7 @@ public static class Scenes
     static Node Camera()
     {
         var arm = new CameraSpringArm3D { Name = "CameraSpringArm3D", SpringLength = 8 };
-        arm.Add(new Camera3D { Name = "Camera3D", Current = true });
+        arm.Add(new Camera3D { Name = "Camera3D" });
         return arm;
     }
 
