@@ -211,7 +211,9 @@ public static class AudioServer
         buses.AddRange(busLayout.buses);
     }
 
+    public static int BusCount => buses.Count;
     public static int GetBusIndex(StringName busName) => buses.FindIndex(b => b.Name == busName);
+    public static string GetBusName(int busIdx) => buses[busIdx].Name;
     public static float GetBusVolumeDb(int busIdx) => buses[busIdx].VolumeDb;
     public static void SetBusVolumeDb(int busIdx, float volumeDb) => buses[busIdx] = (buses[busIdx].Name, volumeDb);
 }

@@ -82,7 +82,8 @@ public static class Program
             target.Call(method, args.Select(a => (Variant)a).ToArray());
     }
 
-    // The stand-in's screen: each label, bar, slider, option and check box (hidden ones marked), and each body.
+    // The stand-in's screen: each label, bar, slider, option and check box (hidden ones marked), each body,
+    // the mouse, the pause and the buses.
     static void Show(SceneTree tree)
     {
         string Path(Node n) => n.GetPath().ToString()["/root/".Length..];
@@ -91,7 +92,7 @@ public static class Program
         {
             string text = node switch
             {
-                Label l => $"\"{l.Text}\"",
+                Label l => $"\"{l.Text.Replace("\n", "\\n")}\"",
                 Godot.Range r => $"{F(r.Value)} / {F(r.MaxValue)}",
                 CheckBox b => $"[{(b.ButtonPressed ? "x" : " ")}] {b.Text}",
                 OptionButton o => $"{o.Selected}: {o.Text}",
@@ -101,6 +102,7 @@ public static class Program
             bool hidden = node is CanvasItem c ? !c.IsVisibleInTree() : node is Node3D n && !n.IsVisibleInTree();
             if (text != null) Console.WriteLine($"{Path(node)}: {text}{(hidden ? " (hidden)" : "")}");
         }
-        Console.WriteLine($"mouse: {Input.MouseMode}, paused: {tree.Paused.ToString().ToLowerInvariant()}");
+        var buses = Enumerable.Range(0, AudioServer.BusCount).Select(i => $"{AudioServer.GetBusName(i)} {F(AudioServer.GetBusVolumeDb(i))} dB");
+        Console.WriteLine($"mouse: {Input.MouseMode}, paused: {tree.Paused.ToString().ToLowerInvariant()}, buses: {string.Join(", ", buses)}");
     }
 }
