@@ -41,13 +41,16 @@ public class MultiplayerTests
     public void HostDrivesShootsThrowsAMineAndIsRefuelled()
     {
         using var host = new TestGame();
+        using var client = new TestGame();
         var tank = Host(host);
-        var start = tank.GlobalPosition;
+        var other = Join(host, client);
+        var (start, otherStart) = (tank.GlobalPosition, other.GlobalPosition);
         host.Press("move_forward");
         host.Wait(2);
         host.Release("move_forward");
         Assert.True(tank.GlobalPosition.Z < start.Z - 5);
         Assert.True(tank.currentFuel < 125);
+        Assert.Equal(otherStart.Z, other.GlobalPosition.Z, 3);
 
         host.Tap("shoot");
         host.Tap("throw_mine");

@@ -233,4 +233,19 @@ public class SoloGameTests
         Assert.Equal(0, tank.speed);
         Assert.NotNull(game.Node<TankkiUkko>("TankkiUkko"));
     }
+
+    [Fact]
+    public void CameraTurnsWithTheMouseOnlyWhileCaptured()
+    {
+        using var game = new TestGame();
+        var arm = Tank(game).GetNode<Node3D>("CameraOrigin/CameraSpringArm3D");
+        Input.ParseInputEvent(new InputEventMouseMotion { Relative = new Vector2(100, 1000) });
+        game.Wait(1 / 60.0);
+        Assert.Equal(-0.5f, arm.Rotation.Y, 3);
+        Assert.Equal(Mathf.DegToRad(-80), arm.Rotation.X, 3);
+        Input.MouseMode = Input.MouseModeEnum.Visible;
+        Input.ParseInputEvent(new InputEventMouseMotion { Relative = new Vector2(100, 0) });
+        game.Wait(1 / 60.0);
+        Assert.Equal(-0.5f, arm.Rotation.Y, 3);
+    }
 }
