@@ -118,12 +118,7 @@ public partial class AnimationMixer : Node
     }
     public Error AddAnimationLibrary(StringName name, AnimationLibrary library) { libraries[name] = library; return Error.Ok; }
 
-    internal Animation Find(string name)
-    {
-        var slash = name.IndexOf('/');
-        var (lib, anim) = slash < 0 ? ("", name) : (name[..slash], name[(slash + 1)..]);
-        return libraries.TryGetValue(lib, out var l) && l.animations.TryGetValue(anim, out var a) ? a : null;
-    }
+    internal Animation Find(string name) => libraries.Values.Select(l => l.animations.GetValueOrDefault(name)).FirstOrDefault(a => a != null);
 }
 
 public partial class AnimationPlayer : AnimationMixer

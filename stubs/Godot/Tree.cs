@@ -225,7 +225,6 @@ public partial class Node : GodotObject
 public partial class Viewport : Node
 {
     internal bool inputHandled;
-    internal Control focused;
     public void SetInputAsHandled() => inputHandled = true;
 }
 

@@ -25,7 +25,7 @@ public partial class Control : CanvasItem
     readonly Dictionary<string, object> overrides = new();
     public Vector2 Position { get; set; }
 
-    public void GrabFocus() => GetViewport().focused = this;
+    public void GrabFocus() { }
     public void AcceptEvent() => GetViewport()?.SetInputAsHandled();
     public void AddThemeFontSizeOverride(StringName name, int fontSize) => overrides["theme_override_font_sizes/" + name] = fontSize;
     public void AddThemeStyleboxOverride(StringName name, StyleBox stylebox) => overrides["theme_override_styles/" + name] = stylebox;
