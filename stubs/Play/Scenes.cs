@@ -103,7 +103,7 @@ public static class Scenes
         var game = new Game { Name = "Game" };
         if (map == 1)
         {
-            game.Add(Box("Ground", new Vector3(110, -1, 110), new Vector3(500, 2, 500)));
+            game.Add(Box("Ground", new Vector3(110, -1, 110), new Vector3(1000, 2, 1000)));
             var objects = game.Add(new Node3D { Name = "RandomObjektit" });
             objects.Add(Box("Pillar", new Vector3(20, 3, -40), new Vector3(2, 6, 2)));
             objects.Add(Ball(new Pallo { Name = "Pallo" }, new Vector3(20, 7, -40)));
