@@ -153,10 +153,7 @@ public partial class GodotObject
 
 public partial class RefCounted : GodotObject { }
 
-public partial class Resource : RefCounted
-{
-    public string ResourcePath { get; set; } = "";
-}
+public partial class Resource : RefCounted { }
 
 public sealed class StringName : IEquatable<StringName>
 {

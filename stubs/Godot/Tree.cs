@@ -388,7 +388,6 @@ public static class ResourceLoader
             GD.PrintErr($"ERROR: Cannot load resource \"{path}\".");
             return null;
         }
-        resource.ResourcePath = path;
         return cache[path] = resource;
     }
 }
