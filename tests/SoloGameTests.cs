@@ -177,11 +177,13 @@ public class SoloGameTests
     {
         using var game = new TestGame();
         Tank(game);
+        ShootEnemy(game);
+        game.Wait(2);
+        ShootEnemy(game);
         var enemy = game.Node<Enemy>("Game/Enemy1");
-        enemy.GlobalPosition = new Vector3(0, -195, 0);
-        game.Wait(0.2);
-        Assert.True(Alive(enemy));
-        game.Wait(0.5);
+        game.Wait(15);
+        Assert.True(Alive(enemy) && enemy.GlobalPosition.Y < -150);
+        game.Wait(2.5);
         Assert.Null(game.Node<Enemy>("Game/Enemy1"));
     }
 

@@ -47,7 +47,7 @@ public partial class CharacterBody3D : PhysicsBody3D
         float bottom = Physics.Bottom(this);
         bool wasOnFloor = onFloor;
         onFloor = false;
-        if (Physics.FloorAt(GetTree(), to, Math.Max(from.Y, to.Y) + bottom + StepHeight, out float y, out _)
+        if (Shapes.Any() && Physics.FloorAt(GetTree(), to, Math.Max(from.Y, to.Y) + bottom + StepHeight, out float y, out _)
             && (to.Y + bottom <= y + 1e-3f || (wasOnFloor && Velocity.Y <= 0 && to.Y + bottom - y <= SnapLength)))
         {
             to.Y = y - bottom;
