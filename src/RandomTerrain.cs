@@ -62,6 +62,9 @@ public partial class RandomTerrain : StaticBody3D
             GD.Print("Terrain updated");
             generate();
             update();
+            foreach (var child in GetChildren())
+                if (child != CollisionShape && child != MeshInstance)
+                    child.QueueFree();
             PlaceTrees();
             PlaceGrass();
             PlaceGrassMultiMesh();

@@ -68,6 +68,10 @@ public class MultiplayerTests
         Assert.Null(tank.GetTankkiUkko());
         Assert.False(GodotObject.IsInstanceValid(ukko));
         Assert.Equal(150, tank.currentFuel);
+        var y = tank.GlobalPosition.Y + 10;
+        tank.GlobalPosition += new Vector3(0, 10, 0);
+        host.Wait(0.25);
+        Assert.True(tank.GlobalPosition.Y > y - 3, "a tank that landed falls from rest again");
     }
 
     [Fact]
@@ -135,8 +139,10 @@ public class MultiplayerTests
         using var host = new TestGame();
         using var client = new TestGame();
         client.Menu.StartMultiplayerGameAsClient();
-        client.Wait(0.1);
+        client.Wait(5);
         Assert.Contains("Connected Failed!", client.Output);
+        Assert.NotNull(client.Menu);
+        Assert.Null(client.Node<Game>("Game"));
 
         using var second = new TestGame();
         Host(host);

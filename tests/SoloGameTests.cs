@@ -74,6 +74,11 @@ public class SoloGameTests
         game.Press("move_back");
         game.Wait(1);
         Assert.True(tank.speed < -5);
+        tank.GlobalPosition += new Vector3(0, 30, 0);
+        game.Wait(2);
+        tank.GlobalPosition += new Vector3(0, 10, 0);
+        game.Wait(0.25);
+        Assert.True(tank.GlobalPosition.Y > 8, "a tank that landed falls from rest again");
     }
 
     [Fact]
@@ -121,6 +126,8 @@ public class SoloGameTests
         var shell = ShootEnemy(game);
         Assert.Equal(50, game.Node<Enemy>("Game/Enemy1").GetHealth());
         Assert.Equal(50, game.Bar(Health));
+        game.Node<EnemyInfo>(UI + "EnemyInfo").OnHit("Enemy2", 50);
+        Assert.Equal(50, game.Bar(Bars + "HBoxContainer2/ProgressBar2"));
         var boom = shell.GetNode<Node3D>("Explosion");
         float max = 0, last = 0;
         for (int i = 0; i < 99 && Alive(shell); i++, game.Wait(1 / 60.0)) max = System.Math.Max(max, last = boom.Scale.X);

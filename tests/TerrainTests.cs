@@ -28,6 +28,7 @@ public class TerrainTests
         terrain.Set("updateTerrain", true);
         game.Wait(0.1);
         Assert.NotSame(mesh, terrain.MeshInstance.Mesh);
+        Assert.Equal(kids.Count, terrain.GetChildren().Count);
     }
 
     [Fact]

@@ -74,6 +74,7 @@ public partial class LocalNetwork : Node
 	private void ConnectionFailed()
 	{
 		GD.Print("Connected Failed!");
+		ServerDisconnected();
 	}
 
 	private void ServerDisconnected()

@@ -277,6 +277,7 @@ public partial class Player : CharacterBody3D
 		if (IsOnFloor() && rayCast3D.IsColliding())
 		{
 			AlignToFloor(rayCast3D.GetCollisionNormal());
+			velocity.Y = 0.0f;
 		}
 
 		directionVector = directionVector.Normalized();

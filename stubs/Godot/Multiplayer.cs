@@ -27,7 +27,7 @@ public partial class ENetMultiplayerPeer : MultiplayerPeer
     ENetMultiplayerPeer server;
     ConnectionStatus status = ConnectionStatus.Disconnected;
     bool isServer;
-    int id, port, maxClients;
+    int id, port, maxClients, polls;
 
     public override int GetUniqueId() => id;
     public override ConnectionStatus GetConnectionStatus() => status;
@@ -40,7 +40,8 @@ public partial class ENetMultiplayerPeer : MultiplayerPeer
         return Error.Ok;
     }
 
-    // Joins a server of this process on that port when the client's tree next polls.
+    // Joins a server of this process on that port when the client's tree next polls; with none there, the
+    // attempt times out after 5 s (300 polls), so the menu a client start frees is gone by then.
     public Error CreateClient(string address, int port, int channelCount = 0, int inBandwidth = 0, int outBandwidth = 0, int localPort = 0)
     {
         (this.port, status) = (port, ConnectionStatus.Connecting);
@@ -57,7 +58,7 @@ public partial class ENetMultiplayerPeer : MultiplayerPeer
             host.api?.EmitSignal("peer_connected", (long)id);
             api?.EmitSignal("connected_to_server");
         }
-        else
+        else if (++polls == 300)
         {
             status = ConnectionStatus.Disconnected;
             api?.EmitSignal("connection_failed");

@@ -18,6 +18,6 @@ public partial class EnemyInfo : Control
 		if(name == "Enemy1")
 		progressBar.Value = NewHealth;
 		else
-		GetNode<ProgressBar>("PanelContainer/MarginContainer/VBoxContainer/HBoxContainer2/ProgressBar2").Value = 0;
+		GetNode<ProgressBar>("PanelContainer/MarginContainer/VBoxContainer/HBoxContainer2/ProgressBar2").Value = NewHealth;
 	}
 }

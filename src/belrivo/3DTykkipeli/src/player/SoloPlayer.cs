@@ -166,6 +166,7 @@ public partial class SoloPlayer : CharacterBody3D
 		if (IsOnFloor())
 		{
 			AlignToFloor(rayCast3D.GetCollisionNormal());
+			velocity.Y = 0;
 		}
 
 		Direction = Direction.Normalized();
