@@ -40,8 +40,8 @@ public partial class ENetMultiplayerPeer : MultiplayerPeer
         return Error.Ok;
     }
 
-    // Joins a server of this process on that port when the client's tree next polls; with none there, the
-    // attempt times out after 5 s (300 polls), so the menu a client start frees is gone by then.
+    // Joins a server of this process on that port at the first poll of the client's tree that finds one; with
+    // none within 5 s (300 polls) the attempt times out, so the menu a client start frees is gone by then.
     public Error CreateClient(string address, int port, int channelCount = 0, int inBandwidth = 0, int outBandwidth = 0, int localPort = 0)
     {
         (this.port, status) = (port, ConnectionStatus.Connecting);
