@@ -1,6 +1,8 @@
 using Godot;
 
-public partial class Tile
+[Tool]
+[GlobalClass]
+public partial class Tile : Resource
 {
     [Export] private bool _renderLeft = true, _renderRight = true, _renderTop = true, _renderBottom = true, _renderFront = true, _renderBack = true;
 

@@ -1,8 +1,0 @@
-using Godot;
-
-[Tool]
-[GlobalClass]
-public partial class Tile : Resource
-{
-
-}
