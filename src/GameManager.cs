@@ -26,7 +26,7 @@ public partial class GameManager : Node
 		}
 	}
 
-	public void IninMainMenuSignals(MainMenu mainMenu)
+	public void InitMainMenuSignals(MainMenu mainMenu)
 	{
 		mainMenu.IPChanged += localNetwork.OnIPInputTextChanged;
 		mainMenu.PortChanged += localNetwork.OnPortInputTextChanged;

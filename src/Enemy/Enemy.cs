@@ -93,15 +93,15 @@ public partial class Enemy : CharacterBody3D
 
 			Vector3 targetDirection = ammoStart.GlobalPosition - cannon.GlobalPosition;
 
-			Ammo _ammo = ammoScene.Instantiate() as Ammo;
-			_ammo.velocity = targetDirection.Normalized() * 10f;
+			Ammo ammo = ammoScene.Instantiate() as Ammo;
+			ammo.velocity = targetDirection.Normalized() * 10f;
 
 			ShootCooldownOn = true;
 
-			GetTree().Root.AddChild(_ammo);
-			_ammo.GlobalPosition = ammoStart.GlobalPosition;
+			GetTree().Root.AddChild(ammo);
+			ammo.GlobalPosition = ammoStart.GlobalPosition;
 
-			GetTree().CreateTimer(20).Timeout += _ammo.QueueFree; 
+			GetTree().CreateTimer(20).Timeout += ammo.QueueFree; 
 			GetTree().CreateTimer(5).Timeout += ResetShootCooldown;
 
 			GetViewport().SetInputAsHandled();
@@ -124,9 +124,9 @@ public partial class Enemy : CharacterBody3D
 		EmitSignal(SignalName.EnemyHit, Name, currentHp);
 	}
 
-	public void Hit(Mine ammo)
+	public void Hit(Mine mine)
 	{
-		currentHp -= ammo.damage;
+		currentHp -= mine.damage;
 
 		if (currentHp <= 0)
 		{

@@ -84,7 +84,7 @@ public partial class LocalNetwork : Node
 		MainMenu instance = (MainMenu)mainMenu.Instantiate();
 		GameManager parent = GetTree().Root.GetNode<GameManager>("GameManager");
 		parent.AddChild(instance);
-		parent.IninMainMenuSignals(instance);
+		parent.InitMainMenuSignals(instance);
 		parent.CallDeferred("ResetGame");
 		GetTree().Root.GetNode("Game").QueueFree();
 		Input.MouseMode = Input.MouseModeEnum.Visible;

@@ -449,9 +449,9 @@ public partial class Player : CharacterBody3D
 		return false;
 	}
 
-	public bool Hit(Mine ammo)
+	public bool Hit(Mine mine)
 	{
-		currentHp -= ammo.damage;
+		currentHp -= mine.damage;
 
 		if (currentHp <= 0)
 		{

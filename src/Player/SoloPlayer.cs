@@ -66,22 +66,22 @@ public partial class SoloPlayer : CharacterBody3D
     public override void _PhysicsProcess(double delta)
 	{
 		if (dead) {return;}
-		float tanningAngle = 0.0F;
+		float cannonRotation = 0.0F;
 		if (Input.IsActionJustReleased("raise_cannon") || Input.IsActionPressed("raise_cannon"))
 		{
 			if (cannon.RotationDegrees.X < 0.0F)
 			{
-				tanningAngle += Mathf.DegToRad(1.0F);
+				cannonRotation += Mathf.DegToRad(1.0F);
 			}
 		}
 		if (Input.IsActionJustReleased("lower_cannon") || Input.IsActionPressed("lower_cannon"))
 		{
 			if (cannon.RotationDegrees.X > -90.0F)
 			{
-				tanningAngle -= Mathf.DegToRad(1.0F);
+				cannonRotation -= Mathf.DegToRad(1.0F);
 			}
 		}
-		cannon.RotateX(tanningAngle);
+		cannon.RotateX(cannonRotation);
 		
 		float directionZ = Input.GetAxis("move_forward", "move_back");
 		float directionX = Input.GetAxis("move_left", "move_right");
@@ -157,9 +157,9 @@ public partial class SoloPlayer : CharacterBody3D
 		
 		FuelRefillLogic((float)delta);
 		
-		var d = forwardDirNode.GlobalPosition - forwardDirNode.GetParent<Node3D>().GlobalPosition;
+		var forwardDirection = forwardDirNode.GlobalPosition - forwardDirNode.GetParent<Node3D>().GlobalPosition;
 		
-		Vector3 Direction = d.Rotated(Vector3.Up, -rotationSpeed * directionX);
+		Vector3 Direction = forwardDirection.Rotated(Vector3.Up, -rotationSpeed * directionX);
 		
 		GetNode<Node3D>("Tankki").Basis = Basis.LookingAt(Direction);
 		GetNode<Node3D>("CollisionShapeBody").Basis = Basis.LookingAt(Direction);

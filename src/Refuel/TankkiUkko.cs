@@ -114,39 +114,39 @@ public partial class TankkiUkko : CharacterBody3D
                 return;
             }
 
-            Vector3 playerTruckerDir;
+            Vector3 directionToPlayer;
             if (owner != null)
             {
-                playerTruckerDir = owner.GlobalPosition - GlobalPosition;
+                directionToPlayer = owner.GlobalPosition - GlobalPosition;
             }
             else
             {
-                playerTruckerDir = soloPlayerOwner.GlobalPosition - GlobalPosition;
+                directionToPlayer = soloPlayerOwner.GlobalPosition - GlobalPosition;
             }
-            playerTruckerDir.Y = 0;
-            ukkoModel.Basis = Basis.LookingAt(-playerTruckerDir);
-            if (playerTruckerDir.Length() < 3)
+            directionToPlayer.Y = 0;
+            ukkoModel.Basis = Basis.LookingAt(-directionToPlayer);
+            if (directionToPlayer.Length() < 3)
             {
                 arrivedToPlayer = true;
                 if (owner != null)
                 {
-                    playerTruckerDir = owner.GlobalPosition - GlobalPosition;
+                    directionToPlayer = owner.GlobalPosition - GlobalPosition;
                 }
                 else
                 {
-                    playerTruckerDir = soloPlayerOwner.GlobalPosition - GlobalPosition;
+                    directionToPlayer = soloPlayerOwner.GlobalPosition - GlobalPosition;
                 }
             }
 
-            playerTruckerDir = playerTruckerDir.Normalized();
-            if (playerTruckerDir != Vector3.Zero)
+            directionToPlayer = directionToPlayer.Normalized();
+            if (directionToPlayer != Vector3.Zero)
             {
-                playerTruckerDir = playerTruckerDir.Normalized();
+                directionToPlayer = directionToPlayer.Normalized();
             }
 
-            velocity.X = playerTruckerDir.X * forwardSpeed;
+            velocity.X = directionToPlayer.X * forwardSpeed;
             velocity.Y = 0;
-            velocity.Z = playerTruckerDir.Z * forwardSpeed;
+            velocity.Z = directionToPlayer.Z * forwardSpeed;
 
             if (!IsOnFloor())
             {

@@ -66,7 +66,7 @@ public partial class PauseMenu : Control
 			var mainMenu = (MainMenu)GD.Load<PackedScene>("res://src/MainMenu/MainMenu.tscn").Instantiate();
 			GameManager gameManager = GetTree().Root.GetNode<GameManager>("GameManager");
 			gameManager.AddChild(mainMenu);
-			gameManager.IninMainMenuSignals(mainMenu);
+			gameManager.InitMainMenuSignals(mainMenu);
 			gameManager.ResetGame();
 			GetTree().Root.GetNode("Game").QueueFree();
 		}

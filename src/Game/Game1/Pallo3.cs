@@ -4,20 +4,20 @@ public partial class Pallo3 : RigidBody3D
 {
 	public void OnBodyHitEvent(Node hitTarget)
 	{
-		var p = hitTarget as Player;
-		if (p != null)
+		var player = hitTarget as Player;
+		if (player != null)
 		{
-			p.Die();
-			var r = GetTree().Root.GetWindow();
-			Vector2I vScale = r.ContentScaleSize;
+			player.Die();
+			var window = GetTree().Root.GetWindow();
+			Vector2I vScale = window.ContentScaleSize;
 			Vector2 vMiddle = vScale / 2;
-			Label l = new()
+			Label label = new()
 			{
 				Text = "LOL Kuolit!"
 			};
-			l.AddThemeFontSizeOverride("font_size", 20);
-			GetTree().Root.AddChild(l);
-			l.Position = vMiddle - new Vector2(0, 120);
+			label.AddThemeFontSizeOverride("font_size", 20);
+			GetTree().Root.AddChild(label);
+			label.Position = vMiddle - new Vector2(0, 120);
 		}
 	}
 }
