@@ -16,7 +16,7 @@ public partial class Ammo : Area3D
 
     public override void _Ready()
     {
-        explosion = GetNode<Node3D>("Explosion") as Explosion;
+        explosion = GetNode<Explosion>("Explosion");
     }
 
     public Ammo()

@@ -53,7 +53,7 @@ public partial class Enemy : CharacterBody3D
 
 		// Gravity
 		if (!IsOnFloor())
-			velocity.Y -= 700 * (float)delta;
+			velocity.Y -= FallSpeed * (float)delta;
 
 		// Apply velocity
 		Velocity = velocity;

@@ -17,7 +17,7 @@ public partial class Mine : Area3D
 	}
 	public override void _Ready()
 	{
-		explosion = GetNode<Node3D>("Explosion") as Explosion;
+		explosion = GetNode<Explosion>("Explosion");
 	}
 	public void SetShooter(Player player)
 	{

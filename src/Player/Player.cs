@@ -388,7 +388,7 @@ public partial class Player : CharacterBody3D
 			ammo.GlobalPosition = ammoStart.GlobalPosition;
 			ammo.SetShooter(this);
 			GetTree().CreateTimer(20).Timeout += ammo.QueueFree;
-			GetTree().CreateTimer(3).Timeout += ResetShootCooldown;
+			GetTree().CreateTimer(shootCd).Timeout += ResetShootCooldown;
 
 			GetViewport().SetInputAsHandled();
 		}
@@ -515,7 +515,7 @@ public partial class Player : CharacterBody3D
 			mine.GlobalPosition = forwardDirNode.GlobalPosition + mineDirection.Normalized() * -4.5f;
 			mine.GlobalPosition += Vector3.Up * 0.5f;
 			mine.SetShooter(this);
-			GetTree().CreateTimer(3).Timeout += ResetMineShootCooldown;
+			GetTree().CreateTimer(mineCd).Timeout += ResetMineShootCooldown;
 
 			GetViewport().SetInputAsHandled();
 		}

@@ -190,7 +190,7 @@ public partial class SoloPlayer : CharacterBody3D
 
 	private void FuelRefillLogic(float delta)
 	{
-		if (currentFuel < 0.5f && (object)tankkiUkko == null)
+		if (currentFuel < 0.5f && tankkiUkko == null)
 		{
 			tankkiUkko = (TankkiUkko) tankkiUkkoScene.Instantiate();
 			tankkiUkko.soloPlayerOwner = this;
@@ -244,7 +244,7 @@ public partial class SoloPlayer : CharacterBody3D
 
 	private void ShootWithCannon()
 	{
-		if (!ShootCooldownOn && (object)cameraSpringArm3D != null)
+		if (!ShootCooldownOn && cameraSpringArm3D != null)
 		{
 			//play shoot audio
 			GetNode<AudioStreamPlayer3D>("ShootAudio")?.Play();
