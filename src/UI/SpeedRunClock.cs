@@ -26,8 +26,8 @@ public partial class SpeedRunClock : Control
 
         var minutes = Mathf.Floor(inGameTime / 60);
         var seconds = Mathf.Floor(inGameTime % 60);
-        var milliseconds = Mathf.Floor(inGameTime % 1 * 100);
+        var centiseconds = Mathf.Floor(inGameTime % 1 * 100);
 
-        clockCheckbox.Text = $"{minutes:00}:{seconds:00}:{milliseconds:00}";
+        clockCheckbox.Text = $"{minutes:00}:{seconds:00}:{centiseconds:00}";
     }
 }
