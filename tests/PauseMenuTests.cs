@@ -37,10 +37,15 @@ public class PauseMenuTests
     {
         using var game = new TestGame();
         game.StartSolo();
+        game.Node<SoloPlayer>("Game/SoloPlayer").currentFuel = 0;
+        game.Wait(0.5);
+        Assert.NotNull(game.Node<TankkiUkko>("TankkiUkko"));
         game.Tap("ui_cancel");
         game.Node<PauseMenu>("Game/CanvasLayer/PauseMenu").OnMainMenuButtonPressed();
         game.Wait(0.1);
         Assert.Null(game.Node<Game>("Game"));
+        Assert.Null(game.Node<TankkiUkko>("TankkiUkko"));
+        Assert.DoesNotContain("ERROR", game.Output);
         Assert.Null(game.Manager.GetGameObject());
         Assert.False(game.Tree.Paused);
         game.Menu.OnIPInputTextChanged("127.0.0.3");

@@ -315,9 +315,10 @@ public partial class SceneTree : MainLoop
                 timer.EmitSignal("timeout");
             }
         for (int guard = 0; deferred.Count > 0 && guard < 10000; guard++) deferred.Dequeue()();
-        foreach (var n in freeQueue.ToArray())
+        while (freeQueue.Count > 0) // a node queued while others are freed goes in the same flush
         {
-            freeQueue.Remove(n);
+            var n = freeQueue[0];
+            freeQueue.RemoveAt(0);
             n.Free();
         }
     }
